@@ -100,8 +100,8 @@ namespace Solneza.Office.Desktop
 
         private void ToggleLanguage_Click(object sender, RoutedEventArgs e)
         {
-            LocalizationService.CurrentLanguage = LocalizationService.CurrentLanguage == AppLanguage.French ? AppLanguage.English : AppLanguage.French;
-            TxtStatus.Text = LocalizationService.T("Ready");
+            LocalizationService.CurrentLanguage = LocalizationService.CurrentLanguage == AppLanguage.Fr ? AppLanguage.En : AppLanguage.Fr;
+            TxtStatus.Text = LocalizationService.Translate("Ready");
         }
 
         private void ShowAbout_Click(object sender, RoutedEventArgs e)
@@ -489,6 +489,8 @@ namespace Solneza.Office.Desktop
 
         private void RefreshDocsList(string q = "")
         {
+            // Items are DocumentRecord objects, so the list shows their FileName.
+            LvDocs.DisplayMemberPath = "FileName";
             LvDocs.ItemsSource = _docManager.GetDocuments(q, false);
         }
     }

@@ -1,0 +1,55 @@
+using PdfSharpCore.Pdf.IO;
+using Solneza.Office.Core;
+
+namespace Solneza.Office.Tests;
+
+public class PresentationTests : TempFolder
+{
+    private static PresentationProject ThreeSlides()
+    {
+        var proj = PresentationEngine.CreateNew();
+        PresentationEngine.AddSlide(proj, "Deux", "Corps deux");
+        PresentationEngine.AddSlide(proj, "Trois");
+        return proj;
+    }
+
+    [Fact]
+    public void DuplicateSlide_InsertsCopyAfterSourceAndIgnoresOutOfRange()
+    {
+        var proj = ThreeSlides();
+        PresentationEngine.DuplicateSlide(proj, 1);
+        PresentationEngine.DuplicateSlide(proj, 4);
+        PresentationEngine.DuplicateSlide(proj, -1);
+
+        Assert.Equal(["Titre de la diapositive", "Deux", "Deux (Copie)", "Trois"], proj.Slides.Select(s => s.Title));
+        Assert.Equal("Corps deux", proj.Slides[2].Body);
+    }
+
+    [Fact]
+    public void SaveThenOpenPptx_KeepsTitlesAndBodiesInOrder()
+    {
+        var proj = ThreeSlides();
+        PresentationEngine.SavePptx(proj, PathOf("p.pptx"));
+
+        var opened = PresentationEngine.OpenPptx(PathOf("p.pptx"));
+        Assert.Equal(proj.Slides.Select(s => (s.Title, s.Body)), opened.Slides.Select(s => (s.Title, s.Body)));
+        Assert.Equal("p", opened.Title);
+    }
+
+    [Fact]
+    public void ExportPdf_WritesOnePagePerSlide()
+    {
+        PresentationEngine.ExportPdf(ThreeSlides(), PathOf("p.pdf"));
+        using var pdf = PdfReader.Open(PathOf("p.pdf"), PdfDocumentOpenMode.ReadOnly);
+        Assert.Equal(3, pdf.PageCount);
+    }
+
+    [Fact]
+    public void Template_WritesFirstSlide()
+    {
+        var proj = ThreeSlides();
+        PresentationEngine.GetTemplates()["Entreprises"](proj);
+        Assert.Equal("Présentation d'Entreprise", proj.Slides[0].Title);
+        Assert.Equal("Deux", proj.Slides[1].Title);
+    }
+}
