@@ -25,8 +25,8 @@ public class NotesTests : TempFolder
     public void Search_FiltersTextHidesTrashAndListsFavouritesFirst()
     {
         var engine = Engine();
-        engine.SaveNote(new NoteItem { Title = "alpha simple" });
         engine.SaveNote(new NoteItem { Title = "favori", Content = "texte alpha", IsFavorite = true });
+        engine.SaveNote(new NoteItem { Title = "alpha simple" });
         engine.SaveNote(new NoteItem { Title = "corbeille", Tags = "alpha", IsTrashed = true });
         engine.SaveNote(new NoteItem { Title = "beta" });
 
