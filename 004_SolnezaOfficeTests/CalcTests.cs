@@ -1,4 +1,3 @@
-using PdfSharpCore.Pdf.IO;
 using Solneza.Office.Core;
 
 namespace Solneza.Office.Tests;
@@ -75,8 +74,7 @@ public class CalcTests : TempFolder
     public void ExportPdf_WritesReadablePdf()
     {
         CalcEngine.ExportPdf(Workbook(("A1", "1"), ("A2", "=A1+1")), PathOf("c.pdf"));
-        using var pdf = PdfReader.Open(PathOf("c.pdf"), PdfDocumentOpenMode.ReadOnly);
-        Assert.Equal(1, pdf.PageCount);
+        Assert.Equal(1, PdfEngine.GetPageCount(PathOf("c.pdf")));
     }
 
     [Fact]

@@ -1,4 +1,3 @@
-using PdfSharpCore.Pdf.IO;
 using Solneza.Office.Core;
 
 namespace Solneza.Office.Tests;
@@ -42,7 +41,6 @@ public class NotesTests : TempFolder
         Assert.Equal("Titre\n[Général] t1\n\nCorps", File.ReadAllText(PathOf("n.txt")));
 
         NotesEngine.ExportToPdf(note, PathOf("n.pdf"));
-        using var pdf = PdfReader.Open(PathOf("n.pdf"), PdfDocumentOpenMode.ReadOnly);
-        Assert.Equal(1, pdf.PageCount);
+        Assert.Equal(1, PdfEngine.GetPageCount(PathOf("n.pdf")));
     }
 }

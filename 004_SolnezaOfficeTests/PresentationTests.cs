@@ -1,4 +1,3 @@
-using PdfSharpCore.Pdf.IO;
 using Solneza.Office.Core;
 
 namespace Solneza.Office.Tests;
@@ -40,8 +39,7 @@ public class PresentationTests : TempFolder
     public void ExportPdf_WritesOnePagePerSlide()
     {
         PresentationEngine.ExportPdf(ThreeSlides(), PathOf("p.pdf"));
-        using var pdf = PdfReader.Open(PathOf("p.pdf"), PdfDocumentOpenMode.ReadOnly);
-        Assert.Equal(3, pdf.PageCount);
+        Assert.Equal(3, PdfEngine.GetPageCount(PathOf("p.pdf")));
     }
 
     [Fact]

@@ -1,5 +1,4 @@
 using System.IO.Compression;
-using PdfSharpCore.Pdf.IO;
 using Solneza.Office.Core;
 
 namespace Solneza.Office.Tests;
@@ -69,8 +68,7 @@ public class WriterTests : TempFolder
         var doc = WriterEngine.CreateNew();
         doc.Paragraphs = Enumerable.Range(1, 42).Select(i => "Ligne " + i).ToList();
         WriterEngine.ExportPdf(doc, PathOf("w.pdf"));
-        using var pdf = PdfReader.Open(PathOf("w.pdf"), PdfDocumentOpenMode.ReadOnly);
-        Assert.Equal(2, pdf.PageCount);
+        Assert.Equal(2, PdfEngine.GetPageCount(PathOf("w.pdf")));
     }
 
     [Fact]
