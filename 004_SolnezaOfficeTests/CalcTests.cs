@@ -1,3 +1,5 @@
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Spreadsheet;
 using Solneza.Office.Core;
 
 namespace Solneza.Office.Tests;
@@ -21,14 +23,16 @@ public class CalcTests : TempFolder
             ("B4", "=MAX(A1:A3)"), ("B5", "=NB(A1:A3;C1:C3)"), ("B6", "=SI(A1>5;\"grand\";\"petit\")"),
             ("B7", "=SI(A1<=5;\"grand\";\"petit\")"), ("B8", "=NB.SI(C1:C3;\"x\")"),
             ("B9", "=SOMME.SI(C1:C3;\"X\";A1:A3)"), ("B10", "=RECHERCHEV(\"y\";C1:D3;2)"),
-            ("B11", "=ARRONDI(3.14159;2)"), ("B12", "=Feuille2!A1*2"), ("B13", "=A1+A1"));
+            ("B11", "=ARRONDI(3.14159;2)"), ("B12", "=Feuille2!A1*2"), ("B13", "=A1+A1"),
+            ("B14", "=SOMME(A1:A2)+SOMME(A2:A3)"), ("B15", "=SI(A1>5;A2*2;A3)"),
+            ("B16", "=SI(C1=\"x\";\"oui\";\"non\")"), ("B17", "=RECHERCHEV(C2;C1:D3;2)"));
         wb.GetOrAddSheet("Feuille2").SetCell("A1", "=5+2");
 
         CalcEngine.Recalculate(wb);
 
         var s = wb.Sheets[0];
-        string[] expected = ["60", "20", "10", "30", "3", "grand", "petit", "2", "40", "deux", "3.14", "14", "20"];
-        Assert.Equal(expected, Enumerable.Range(1, 13).Select(r => s.GetComputed("B" + r)));
+        string[] expected = ["60", "20", "10", "30", "3", "grand", "petit", "2", "40", "deux", "3.14", "14", "20", "80", "40", "oui", "deux"];
+        Assert.Equal(expected, Enumerable.Range(1, 17).Select(r => s.GetComputed("B" + r)));
         Assert.Equal("7", wb.Sheets[1].GetComputed("A1"));
     }
 
@@ -59,6 +63,21 @@ public class CalcTests : TempFolder
         Assert.Equal("10", opened.Sheets[0].GetComputed("A2"));
         Assert.Equal("texte", opened.Sheets[0].GetComputed("B1"));
         Assert.Equal("7", opened.Sheets[1].GetRaw("C3"));
+    }
+
+    [Fact]
+    public void OpenXlsx_MovesSharedFormulaToEachCell()
+    {
+        CalcEngine.SaveXlsx(Workbook(("A1", "5"), ("B1", "7"), ("A2", "=A1*2"), ("B2", "=0")), PathOf("s.xlsx"));
+        using (var doc = SpreadsheetDocument.Open(PathOf("s.xlsx"), true))
+        {
+            var formulas = doc.WorkbookPart!.WorksheetParts.Single().Worksheet!.Descendants<CellFormula>().ToList();
+            formulas[0].FormulaType = CellFormulaValues.Shared; formulas[0].SharedIndex = 0; formulas[0].Reference = "A2:B2";
+            formulas[1].FormulaType = CellFormulaValues.Shared; formulas[1].SharedIndex = 0; formulas[1].Text = "";
+        }
+
+        var sheet = CalcEngine.OpenXlsx(PathOf("s.xlsx")).Sheets[0];
+        Assert.Equal(("=B1*2", "14"), (sheet.GetRaw("B2"), sheet.GetComputed("B2")));
     }
 
     [Fact]

@@ -1,3 +1,6 @@
+using PdfSharpCore.Pdf.Content;
+using PdfSharpCore.Pdf.Content.Objects;
+using PdfSharpCore.Pdf.IO;
 using Solneza.Office.Core;
 
 namespace Solneza.Office.Tests;
@@ -40,7 +43,11 @@ public class NotesTests : TempFolder
         NotesEngine.ExportToTxt(note, PathOf("n.txt"));
         Assert.Equal("Titre\n[Général] t1\n\nCorps", File.ReadAllText(PathOf("n.txt")));
 
+        note.Content = "Première ligne\nDeuxième " + string.Concat(Enumerable.Repeat("mot ", 200));
         NotesEngine.ExportToPdf(note, PathOf("n.pdf"));
-        Assert.Equal(1, PdfEngine.GetPageCount(PathOf("n.pdf")));
+        using var pdf = PdfReader.Open(PathOf("n.pdf"), PdfDocumentOpenMode.Import);
+        // The title and at least one line a break and a wrap in the body, each drawn on its own.
+        var shown = ContentReader.ReadContent(pdf.Pages[0]).OfType<COperator>().Count(o => o.OpCode.Name == "Tj");
+        Assert.True(shown >= 4, shown + " text lines");
     }
 }

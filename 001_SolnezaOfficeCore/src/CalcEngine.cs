@@ -75,9 +75,10 @@ public static class CalcEngine
         if (expr.Equals("TODAY()", StringComparison.OrdinalIgnoreCase) || expr.Equals("AUJOURDHUI()", StringComparison.OrdinalIgnoreCase))
             return DateTime.Today.ToString("yyyy-MM-dd");
 
-        // The whole expression must be one call. Names may contain accented capitals and dots, as
-        // in NB.SI.
-        var funcMatch = Regex.Match(expr, @"^([A-ZÀ-Ü\.]+)\((.*)\)$", RegexOptions.IgnoreCase);
+        // The whole expression must be one call: the balancing group stops the argument text at
+        // the parenthesis that closes the name's own, so "SUM(A1)+SUM(B1)" is no single call.
+        // Names may contain accented capitals and dots, as in NB.SI.
+        var funcMatch = Regex.Match(expr, @"^([A-ZÀ-Ü\.]+)\(" + BalancedArgs + @"\)$", RegexOptions.IgnoreCase);
         if (funcMatch.Success)
         {
             var name = funcMatch.Groups[1].Value.ToUpperInvariant();
@@ -98,9 +99,21 @@ public static class CalcEngine
             };
         }
 
-        // Each reference is replaced by its value before arithmetic. Text becomes "0", and an
-        // unknown sheet prefix falls back to the current sheet. Only upper-case column letters are
-        // matched. For example, with B1 = 1000, "B1*1.2" becomes "1000*1.2".
+        // Each call inside a larger expression is replaced by its value first, so
+        // "SUM(A1:A2)+SUM(B1:B2)" adds the two sums.
+        expr = Regex.Replace(expr, @"[A-ZÀ-Ü\.]+\(" + BalancedArgs + @"\)", m =>
+        {
+            var value = EvaluateExpression(wb, sheet, m.Value, visiting);
+            if (value.StartsWith("#")) throw new InvalidOperationException(value);
+            return value;
+        }, RegexOptions.IgnoreCase);
+
+        // Each reference is replaced by its value before arithmetic. Text becomes "0", unless the
+        // reference is the whole expression: then the text itself is the result, so comparisons
+        // and lookups see it. An unknown sheet prefix falls back to the current sheet. Only
+        // upper-case column letters are matched. For example, with B1 = 1000, "B1*1.2" becomes
+        // "1000*1.2".
+        string? text = null;
         var refExpr = Regex.Replace(expr, @"(?:([A-Za-z0-9_]+)!)?([A-Z]+[0-9]+)", m =>
         {
             var targetSheet = m.Groups[1].Success
@@ -110,10 +123,13 @@ public static class CalcEngine
             // Throwing here passes a referenced cell's error code on to the calling formula
             // instead of computing with it.
             if (value.StartsWith("#")) throw new InvalidOperationException(value);
+            if (m.Length == expr.Length) text = value;
             return double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out var d)
                 ? d.ToString(CultureInfo.InvariantCulture)
                 : "0";
         });
+        if (!string.IsNullOrEmpty(text) && !double.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out _))
+            return text;
 
         var dt = new DataTable();
         var result = dt.Compute(refExpr, string.Empty);
@@ -123,6 +139,9 @@ public static class CalcEngine
             throw new DivideByZeroException();
         return Convert.ToString(result, CultureInfo.InvariantCulture) ?? "0";
     }
+
+    /// <summary>Argument text whose parentheses are balanced.</summary>
+    private const string BalancedArgs = @"((?>[^()]+|\((?<open>)|\)(?<-open>))*(?(open)(?!)))";
 
     /// <summary>
     /// Commas and semicolons both separate arguments, but only outside parentheses.
@@ -274,8 +293,9 @@ public static class CalcEngine
                 result = op == "=" && string.Equals(left.Trim('"'), right.Trim('"'), StringComparison.OrdinalIgnoreCase);
             }
         }
-        // The chosen branch is returned as written, minus surrounding quotes.
-        return (result ? args[1] : args[2]).Trim('"');
+        // The chosen branch is evaluated, so a quoted text loses its quotes and a reference or
+        // arithmetic gives its value.
+        return EvaluateExpression(wb, s, result ? args[1] : args[2], v);
     }
 
     /// <summary>
@@ -397,6 +417,7 @@ public static class CalcEngine
         {
             var worksheetPart = (WorksheetPart)workbookPart.GetPartById(sheetRef.Id!);
             var cs = new CalcSheet { Name = sheetRef.Name?.Value ?? "Feuille" };
+            var shared = new Dictionary<uint, (string Address, string Formula)>();
             foreach (var cell in worksheetPart.Worksheet!.Descendants<Cell>())
             {
                 var address = cell.CellReference?.Value;
@@ -404,7 +425,17 @@ public static class CalcEngine
                 string text = string.Empty;
                 // A formula takes precedence over its cached value. Shared strings are looked up
                 // by index in the shared string table.
-                if (cell.CellFormula != null) text = "=" + cell.CellFormula.Text;
+                if (cell.CellFormula != null)
+                {
+                    text = "=" + cell.CellFormula.Text;
+                    // A shared formula's text stands only in its first cell; the others hold its
+                    // index and take that text with the references moved by their offset.
+                    if (cell.CellFormula.FormulaType?.Value == CellFormulaValues.Shared && cell.CellFormula.SharedIndex?.Value is uint si)
+                    {
+                        if (cell.CellFormula.Text.Length > 0) shared[si] = (address, cell.CellFormula.Text);
+                        else if (shared.TryGetValue(si, out var first)) text = "=" + MoveReferences(first.Formula, first.Address, address);
+                    }
+                }
                 else if (cell.DataType?.Value == CellValues.SharedString && sst != null && int.TryParse(cell.CellValue?.Text, out var idx))
                     text = sst.ElementAt(idx).InnerText;
                 else if (cell.InlineString != null) text = cell.InlineString.InnerText;
@@ -415,6 +446,22 @@ public static class CalcEngine
         }
         Recalculate(wb);
         return wb;
+    }
+
+    /// <summary>
+    /// Moves each relative reference of a formula written for cell "from" so that it fits cell
+    /// "to". A part marked with $ stays as it is.
+    /// </summary>
+    private static string MoveReferences(string formula, string from, string to)
+    {
+        var (c1, r1) = ParseAddress(from);
+        var (c2, r2) = ParseAddress(to);
+        return Regex.Replace(formula, @"(?<![A-Za-z0-9_])(\$?)([A-Z]+)(\$?)([0-9]+)(?![A-Za-z0-9_!(])", m =>
+        {
+            var (c, r) = ParseAddress(m.Groups[2].Value + m.Groups[4].Value);
+            return m.Groups[1].Value + (m.Groups[1].Length > 0 ? m.Groups[2].Value : ColToName(c + c2 - c1))
+                + m.Groups[3].Value + (m.Groups[3].Length > 0 ? m.Groups[4].Value : (r + r2 - r1).ToString(CultureInfo.InvariantCulture));
+        });
     }
 
     public static void ExportCsv(CalcSheet sheet, string path)

@@ -4,6 +4,8 @@ using System.IO;
 using Microsoft.Data.Sqlite;
 using PdfSharpCore.Pdf;
 using PdfSharpCore.Drawing;
+using PdfSharpCore.Drawing.Layout;
+using PdfSharpCore.Drawing.Layout.enums;
 
 namespace Solneza.Office.Core;
 
@@ -148,9 +150,11 @@ public class NotesEngine
         var bodyFont = new XFont("Arial", 11, XFontStyle.Regular);
         gfx.DrawString(note.Title, titleFont, XBrushes.Purple, 40, 40);
         // The body box starts 40 pt in from the left and 80 pt down, leaving 40 pt at the right
-        // and bottom. On a 595 × 842 pt page it is 515 × 722 pt.
-        gfx.DrawString(note.Content, bodyFont, XBrushes.Black,
-            new XRect(40, 80, page.Width - 80, page.Height - 120), XStringFormats.TopLeft);
+        // and bottom. On a 595 × 842 pt page it is 515 × 722 pt. The text formatter wraps long
+        // lines to the box and starts a new line at each line break.
+        new XTextFormatter(gfx).DrawString(note.Content, bodyFont, XBrushes.Black,
+            new XRect(40, 80, page.Width - 80, page.Height - 120),
+            new TextFormatAlignment { Horizontal = XParagraphAlignment.Left, Vertical = XVerticalAlignment.Top });
         doc.Save(path);
     }
 }
