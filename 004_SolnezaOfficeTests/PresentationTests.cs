@@ -1,3 +1,6 @@
+using DocumentFormat.OpenXml.Packaging;
+using DocumentFormat.OpenXml.Presentation;
+using DocumentFormat.OpenXml.Validation;
 using Solneza.Office.Core;
 
 namespace Solneza.Office.Tests;
@@ -29,6 +32,15 @@ public class PresentationTests : TempFolder
     {
         var proj = ThreeSlides();
         PresentationEngine.SavePptx(proj, PathOf("p.pptx"));
+        using (var doc = PresentationDocument.Open(PathOf("p.pptx"), false))
+        {
+            // Presentation programs need the sizes and each slide's layout, master and theme.
+            Assert.Empty(new OpenXmlValidator().Validate(doc).Select(e => e.Description));
+            Assert.All(doc.PresentationPart!.SlideParts, s => Assert.NotNull(s.SlideLayoutPart?.SlideMasterPart?.ThemePart));
+            // Each text box has a place and a size on the slide.
+            Assert.All(doc.PresentationPart.SlideParts.SelectMany(s => s.Slide!.Descendants<Shape>()),
+                shape => Assert.NotNull(shape.ShapeProperties?.Transform2D?.Extents));
+        }
 
         var opened = PresentationEngine.OpenPptx(PathOf("p.pptx"));
         Assert.Equal(proj.Slides.Select(s => (s.Title, s.Body)), opened.Slides.Select(s => (s.Title, s.Body)));

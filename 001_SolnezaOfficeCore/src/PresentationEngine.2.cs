@@ -47,15 +47,42 @@ public static class PresentationEngine
     }
 
     /// <summary>
-    /// Writes a minimal package with one slide part per slide, each holding only a title and a body
-    /// shape. FilePath is updated only after the presentation part has been saved.
+    /// Writes a minimal package with one master, theme and layout and one slide part per slide,
+    /// each holding only a title and a body shape. FilePath is updated only after the presentation part has been saved.
     /// </summary>
     public static void SavePptx(PresentationProject proj, string path)
     {
         using (PresentationDocument presentationDoc = PresentationDocument.Create(path, PresentationDocumentType.Presentation))
         {
             PresentationPart presentationPart = presentationDoc.AddPresentationPart();
-            presentationPart.Presentation = new DocumentFormat.OpenXml.Presentation.Presentation(new SlideIdList());
+            // Presentation programs need a slide master with its theme, a layout for each slide
+            // and the slide and notes sizes. One empty layout serves every slide. Master and
+            // layout ids must be at least 2147483648.
+            var masterPart = presentationPart.AddNewPart<SlideMasterPart>();
+            var layoutPart = masterPart.AddNewPart<SlideLayoutPart>();
+            layoutPart.AddPart(masterPart);
+            layoutPart.SlideLayout = new SlideLayout(new CommonSlideData(CreateEmptyShapeTree()));
+            var themePart = masterPart.AddNewPart<ThemePart>();
+            presentationPart.AddPart(themePart);
+            themePart.Theme = CreateTheme();
+            masterPart.SlideMaster = new SlideMaster(
+                new CommonSlideData(CreateEmptyShapeTree()),
+                new ColorMap
+                {
+                    Background1 = Drawing.ColorSchemeIndexValues.Light1, Text1 = Drawing.ColorSchemeIndexValues.Dark1,
+                    Background2 = Drawing.ColorSchemeIndexValues.Light2, Text2 = Drawing.ColorSchemeIndexValues.Dark2,
+                    Accent1 = Drawing.ColorSchemeIndexValues.Accent1, Accent2 = Drawing.ColorSchemeIndexValues.Accent2,
+                    Accent3 = Drawing.ColorSchemeIndexValues.Accent3, Accent4 = Drawing.ColorSchemeIndexValues.Accent4,
+                    Accent5 = Drawing.ColorSchemeIndexValues.Accent5, Accent6 = Drawing.ColorSchemeIndexValues.Accent6,
+                    Hyperlink = Drawing.ColorSchemeIndexValues.Hyperlink, FollowedHyperlink = Drawing.ColorSchemeIndexValues.FollowedHyperlink
+                },
+                new SlideLayoutIdList(new SlideLayoutId { Id = 2147483649U, RelationshipId = masterPart.GetIdOfPart(layoutPart) }));
+            presentationPart.Presentation = new DocumentFormat.OpenXml.Presentation.Presentation(
+                new SlideMasterIdList(new SlideMasterId { Id = 2147483648U, RelationshipId = presentationPart.GetIdOfPart(masterPart) }),
+                new SlideIdList(),
+                // 16:9 or 4:3 slides, and a portrait notes page, in EMU.
+                new SlideSize { Cx = proj.IsWidescreen16x9 ? 12192000 : 9144000, Cy = 6858000 },
+                new NotesSize { Cx = 6858000, Cy = 9144000 });
             // PresentationML slide ids must be at least 256, so the first slide gets 256 and the
             // third gets 258.
             uint slideId = 256;
@@ -68,6 +95,7 @@ public static class PresentationEngine
             {
                 // Add slide part with relationship id
                 var slidePart = presentationPart.AddNewPart<SlidePart>($"rId{rId++}");
+                slidePart.AddPart(layoutPart);
                 
                 // Construct minimal Shape tree (Title + Body)
                 var shapeTree = new ShapeTree(
@@ -99,6 +127,39 @@ public static class PresentationEngine
         }
     }
 
+    /// <summary>A shape tree that holds only its group properties, for the master and the layout.</summary>
+    private static ShapeTree CreateEmptyShapeTree() => new(
+        new NonVisualGroupShapeProperties(
+            new NonVisualDrawingProperties { Id = 1U, Name = "" },
+            new NonVisualGroupShapeDrawingProperties(),
+            new ApplicationNonVisualDrawingProperties()),
+        new GroupShapeProperties(new Drawing.TransformGroup()));
+
+    /// <summary>
+    /// The least that a theme holds: twelve scheme colours, a major and a minor font, and three
+    /// of each fill, line, effect and background style.
+    /// </summary>
+    private static Drawing.Theme CreateTheme()
+    {
+        static Drawing.RgbColorModelHex Rgb(string hex) => new() { Val = hex };
+        static Drawing.SolidFill Fill() => new(new Drawing.SchemeColor { Val = Drawing.SchemeColorValues.PhColor });
+        static OpenXmlElement[] Fonts() => [new Drawing.LatinFont { Typeface = "Arial" }, new Drawing.EastAsianFont { Typeface = "" }, new Drawing.ComplexScriptFont { Typeface = "" }];
+        return new Drawing.Theme(new Drawing.ThemeElements(
+            new Drawing.ColorScheme(
+                new Drawing.Dark1Color(Rgb("000000")), new Drawing.Light1Color(Rgb("FFFFFF")),
+                new Drawing.Dark2Color(Rgb("0A1A3A")), new Drawing.Light2Color(Rgb("E7E6E6")),
+                new Drawing.Accent1Color(Rgb("FFD700")), new Drawing.Accent2Color(Rgb("4472C4")),
+                new Drawing.Accent3Color(Rgb("A5A5A5")), new Drawing.Accent4Color(Rgb("ED7D31")),
+                new Drawing.Accent5Color(Rgb("5B9BD5")), new Drawing.Accent6Color(Rgb("70AD47")),
+                new Drawing.Hyperlink(Rgb("0563C1")), new Drawing.FollowedHyperlinkColor(Rgb("954F72"))) { Name = "Solneza" },
+            new Drawing.FontScheme(new Drawing.MajorFont(Fonts()), new Drawing.MinorFont(Fonts())) { Name = "Solneza" },
+            new Drawing.FormatScheme(
+                new Drawing.FillStyleList(Fill(), Fill(), Fill()),
+                new Drawing.LineStyleList(new Drawing.Outline(Fill()), new Drawing.Outline(Fill()), new Drawing.Outline(Fill())),
+                new Drawing.EffectStyleList(new Drawing.EffectStyle(new Drawing.EffectList()), new Drawing.EffectStyle(new Drawing.EffectList()), new Drawing.EffectStyle(new Drawing.EffectList())),
+                new Drawing.BackgroundFillStyleList(Fill(), Fill(), Fill())) { Name = "Solneza" })) { Name = "Solneza" };
+    }
+
     /// <summary>
     /// A null text becomes an empty run, so every shape always has a Text element.
     /// </summary>
@@ -109,7 +170,12 @@ public static class PresentationEngine
                 new NonVisualDrawingProperties { Id = id, Name = name },
                 new NonVisualShapeDrawingProperties(new Drawing.ShapeLocks { NoGrouping = true }),
                 new ApplicationNonVisualDrawingProperties()),
-            new ShapeProperties(),
+            // Without a position and size the text stands in an empty box at the corner. The title
+            // takes a band at the top and the body the rest, within half-inch margins of the
+            // narrower 4:3 slide, so both fit either slide size.
+            new ShapeProperties(new Drawing.Transform2D(
+                new Drawing.Offset { X = 457200, Y = name == "Title" ? 457200 : 1828800 },
+                new Drawing.Extents { Cx = 8229600, Cy = name == "Title" ? 1143000 : 4572000 })),
             new TextBody(
                 new Drawing.BodyProperties(),
                 new Drawing.ListStyle(),
