@@ -20,6 +20,13 @@ public class DocumentsTests : TempFolder
 
         docs.ToggleFavorite(PathOf("rapport.docx"), true);
         Assert.Equal("rapport.docx", Assert.Single(docs.GetDocuments("", onlyFavorites: true)).FileName);
+
+        // A plain file name stands in the current folder.
+        var current = Directory.GetCurrentDirectory();
+        Directory.SetCurrentDirectory(Dir);
+        try { new DocumentManagerEngine("documents.db"); }
+        finally { Directory.SetCurrentDirectory(current); }
+        Assert.True(File.Exists(PathOf("documents.db")));
     }
 
     [Fact]

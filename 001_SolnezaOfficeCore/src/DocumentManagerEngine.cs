@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Microsoft.Data.Sqlite;
 
@@ -30,7 +31,7 @@ public class DocumentManagerEngine
     {
         // SQLite creates the database file on open, but the directory holding it must already
         // exist.
-        Directory.CreateDirectory(Path.GetDirectoryName(dbPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(dbPath))!);
         _connString = "Data Source=" + dbPath;
         Initialize();
     }
@@ -115,7 +116,7 @@ public class DocumentManagerEngine
                 FileName = reader.GetString(2),
                 ModuleType = reader.GetString(3),
                 IsFavorite = reader.GetInt32(4) == 1,
-                LastOpened = DateTime.Parse(reader.GetString(5))
+                LastOpened = DateTime.Parse(reader.GetString(5), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind)
             });
         }
         return list;

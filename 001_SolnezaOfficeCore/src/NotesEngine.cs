@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Globalization;
 using System.IO;
 using Microsoft.Data.Sqlite;
 using PdfSharpCore.Pdf;
@@ -33,7 +34,7 @@ public class NotesEngine
 
     public NotesEngine(string dbPath)
     {
-        Directory.CreateDirectory(Path.GetDirectoryName(dbPath)!);
+        Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(dbPath))!);
         _connString = "Data Source=" + dbPath;
         Initialize();
     }
@@ -128,7 +129,7 @@ public class NotesEngine
                 Tags = reader.GetString(4),
                 IsFavorite = reader.GetInt32(5) == 1,
                 IsTrashed = reader.GetInt32(6) == 1,
-                UpdatedAt = DateTime.Parse(reader.GetString(7))
+                UpdatedAt = DateTime.Parse(reader.GetString(7), CultureInfo.InvariantCulture, DateTimeStyles.RoundtripKind)
             });
         }
         return list;
