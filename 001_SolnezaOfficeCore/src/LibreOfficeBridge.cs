@@ -44,6 +44,10 @@ public static class LibreOfficeBridge
         // ".PDF" becomes "pdf", which serves both as the --convert-to target and as the extension
         // of the expected output file.
         string ext = targetExtension.TrimStart('.').ToLowerInvariant();
+        // soffice writes outdir/stem.ext. A file of that name that is already there counts only
+        // if the conversion rewrites it. The exit code is not read.
+        string output = Path.Combine(outputDir, Path.GetFileNameWithoutExtension(inputPath) + "." + ext);
+        DateTime? before = File.Exists(output) ? File.GetLastWriteTimeUtc(output) : null;
 
         var psi = new ProcessStartInfo
         {
@@ -63,10 +67,7 @@ public static class LibreOfficeBridge
             throw new TimeoutException("La conversion LibreOffice a expiré.");
         }
 
-        // soffice writes outdir/stem.ext. The presence of that file is the only success check, and
-        // the exit code is not read.
-        string output = Path.Combine(outputDir, Path.GetFileNameWithoutExtension(inputPath) + "." + ext);
-        if (!File.Exists(output))
+        if (!File.Exists(output) || File.GetLastWriteTimeUtc(output) == before)
             throw new IOException("Échec de la conversion vers " + ext + ".");
 
         return output;

@@ -97,13 +97,21 @@ public static class WriterEngine
         {
             // Conversion via LibreOffice
             var tempDir = Path.Combine(Path.GetTempPath(), "SolnezaOffice", Guid.NewGuid().ToString("N"));
-            var converted = LibreOfficeBridge.ConvertTo(path, tempDir, "docx");
-            // The converted DOCX goes through Open again and gets the same size and archive
-            // checks. Path and title are then reset so a later save targets the original file.
-            var docInfo = Open(converted);
-            docInfo.FilePath = path; // Restaurer le chemin original
-            docInfo.Title = Path.GetFileNameWithoutExtension(path);
-            return docInfo;
+            try
+            {
+                var converted = LibreOfficeBridge.ConvertTo(path, tempDir, "docx");
+                // The converted DOCX goes through Open again and gets the same size and archive
+                // checks. Path and title are then reset so a later save targets the original file.
+                var docInfo = Open(converted);
+                docInfo.FilePath = path; // Restaurer le chemin original
+                docInfo.Title = Path.GetFileNameWithoutExtension(path);
+                return docInfo;
+            }
+            finally
+            {
+                // The paragraphs are in memory by now, so the converted copy goes.
+                if (Directory.Exists(tempDir)) Directory.Delete(tempDir, true);
+            }
         }
         throw new NotSupportedException("Format non pris en charge : " + ext);
     }
@@ -143,12 +151,14 @@ public static class WriterEngine
         {
             // Sauvegarde native impossible sans libs lourdes: on sauvegarde en DOCX puis conversion ODT
             var tempDocx = Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString("N") + ".docx");
-            // The temporary DOCX is written to the temp root. The converter output lands in the
-            // target directory and is moved onto path when its name differs, replacing any
-            // existing file.
+            // The temporary DOCX is written to the temp root and removed once converted, or once
+            // the conversion fails. The converter output lands in the target directory and is
+            // moved onto path when its name differs, replacing any existing file.
             Save(doc, tempDocx);
             var outputDir = Path.GetDirectoryName(path) ?? ".";
-            var converted = LibreOfficeBridge.ConvertTo(tempDocx, outputDir, "odt");
+            string converted;
+            try { converted = LibreOfficeBridge.ConvertTo(tempDocx, outputDir, "odt"); }
+            finally { File.Delete(tempDocx); }
             if (!string.Equals(converted, path, StringComparison.OrdinalIgnoreCase))
                 File.Move(converted, path, overwrite: true);
             doc.FilePath = path;
@@ -196,6 +206,9 @@ public static class WriterEngine
                 // 50 through 770 fit, which is 41 per page. A 595 pt landscape page fits 27.
                 if (yPos > page.Height - 60)
                 {
+                    // The mandatory footer goes on every page, so the page left behind gets it too.
+                    gfx.DrawString(doc.FooterText, footerFont, XBrushes.Gray,
+                        new XRect(40, page.Height - 30, page.Width - 80, 20), XStringFormats.BottomLeft);
                     page = outputDocument.AddPage();
                     page.Size = PdfSharpCore.PageSize.A4;
                     if (doc.IsLandscape) page.Orientation = PdfSharpCore.PageOrientation.Landscape;
