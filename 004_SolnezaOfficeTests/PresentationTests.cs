@@ -1,6 +1,9 @@
 using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Presentation;
 using DocumentFormat.OpenXml.Validation;
+using PdfSharpCore.Pdf.Content;
+using PdfSharpCore.Pdf.Content.Objects;
+using PdfSharpCore.Pdf.IO;
 using Solneza.Office.Core;
 
 namespace Solneza.Office.Tests;
@@ -50,8 +53,13 @@ public class PresentationTests : TempFolder
     [Fact]
     public void ExportPdf_WritesOnePagePerSlide()
     {
-        PresentationEngine.ExportPdf(ThreeSlides(), PathOf("p.pdf"));
-        Assert.Equal(3, PdfEngine.GetPageCount(PathOf("p.pdf")));
+        var proj = ThreeSlides();
+        proj.Slides[1].Body = "Un\nDeux";
+        PresentationEngine.ExportPdf(proj, PathOf("p.pdf"));
+        using var pdf = PdfReader.Open(PathOf("p.pdf"), PdfDocumentOpenMode.Import);
+        Assert.Equal(3, pdf.PageCount);
+        // Title, two body lines and footer, each drawn on its own.
+        Assert.Equal(4, ContentReader.ReadContent(pdf.Pages[1]).OfType<COperator>().Count(o => o.OpCode.Name == "Tj"));
     }
 
     [Fact]

@@ -3,6 +3,8 @@ using DocumentFormat.OpenXml.Packaging;
 using DocumentFormat.OpenXml.Presentation;
 using Drawing = DocumentFormat.OpenXml.Drawing;
 using PdfSharpCore.Drawing;
+using PdfSharpCore.Drawing.Layout;
+using PdfSharpCore.Drawing.Layout.enums;
 using PdfSharpCore.Pdf;
 using System;
 using System.Collections.Generic;
@@ -253,9 +255,11 @@ public static class PresentationEngine
                 // Body
                 var bodyFont = new XFont("Arial", 16, XFontStyle.Regular);
                 // With a landscape A4 page 595 pt high, the body box spans 140 to 535 and the
-                // footer box spans 560 to 580.
-                gfx.DrawString(slide.Body, bodyFont, XBrushes.White,
-                    new XRect(50, 140, page.Width - 100, page.Height - 200), XStringFormats.TopLeft);
+                // footer box spans 560 to 580. The text formatter wraps long lines to the box and
+                // starts a new line at each line break.
+                new XTextFormatter(gfx).DrawString(slide.Body, bodyFont, XBrushes.White,
+                    new XRect(50, 140, page.Width - 100, page.Height - 200),
+                    new TextFormatAlignment { Horizontal = XParagraphAlignment.Left, Vertical = XVerticalAlignment.Top });
 
                 // Copyright
                 var cpFont = new XFont("Arial", 9, XFontStyle.Italic);
