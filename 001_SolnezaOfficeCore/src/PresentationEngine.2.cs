@@ -50,7 +50,8 @@ public static class PresentationEngine
 
     /// <summary>
     /// Writes a minimal package with one master, theme and layout and one slide part per slide,
-    /// each holding only a title and a body shape. FilePath is updated only after the presentation part has been saved.
+    /// each holding only a title and a body shape. FilePath is updated only after the
+    /// presentation part has been saved.
     /// </summary>
     public static void SavePptx(PresentationProject proj, string path)
     {
