@@ -123,13 +123,12 @@ public static class CalcEngine
             // Throwing here passes a referenced cell's error code on to the calling formula
             // instead of computing with it.
             if (value.StartsWith("#")) throw new InvalidOperationException(value);
+            if (double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out var d))
+                return d.ToString(CultureInfo.InvariantCulture);
             if (m.Length == expr.Length) text = value;
-            return double.TryParse(value, NumberStyles.Any, CultureInfo.InvariantCulture, out var d)
-                ? d.ToString(CultureInfo.InvariantCulture)
-                : "0";
+            return "0";
         });
-        if (!string.IsNullOrEmpty(text) && !double.TryParse(text, NumberStyles.Any, CultureInfo.InvariantCulture, out _))
-            return text;
+        if (!string.IsNullOrEmpty(text)) return text;
 
         var dt = new DataTable();
         var result = dt.Compute(refExpr, string.Empty);
