@@ -101,14 +101,9 @@ public static class PresentationEngine
                 slidePart.AddPart(layoutPart);
                 
                 // Construct minimal Shape tree (Title + Body)
-                var shapeTree = new ShapeTree(
-                    new NonVisualGroupShapeProperties(
-                        new NonVisualDrawingProperties { Id = 1U, Name = "" },
-                        new NonVisualGroupShapeDrawingProperties(),
-                        new ApplicationNonVisualDrawingProperties()),
-                    new GroupShapeProperties(new Drawing.TransformGroup()));
+                var shapeTree = CreateEmptyShapeTree();
 
-                // Id 1 belongs to the group shape above, so the shapes take 2 and 3. Ids must stay
+                // Id 1 belongs to the tree's group shape, so the shapes take 2 and 3. Ids must stay
                 // unique within one shape tree.
                 shapeTree.Append(CreateTextShape(2, "Title", slide.Title));
                 shapeTree.Append(CreateTextShape(3, "Body", slide.Body));
@@ -130,7 +125,10 @@ public static class PresentationEngine
         }
     }
 
-    /// <summary>A shape tree that holds only its group properties, for the master and the layout.</summary>
+    /// <summary>
+    /// A shape tree that holds only its group properties, with id 1: the master and the layout
+    /// keep it empty, and each slide adds its shapes.
+    /// </summary>
     private static ShapeTree CreateEmptyShapeTree() => new(
         new NonVisualGroupShapeProperties(
             new NonVisualDrawingProperties { Id = 1U, Name = "" },
